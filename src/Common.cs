@@ -4,12 +4,15 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
 using Microsoft.Win32;
 
 namespace uMark_PDF
 {
     /// <summary>
-    /// State shared by the windows: the registration and trial, the output options and the log.
+    /// State shared by the windows: the registration and trial, the output options, the
+    /// watermarking that reads them, and the log.
     /// </summary>
     public static class Common
     {
@@ -40,6 +43,8 @@ namespace uMark_PDF
 
         private const string RegistryPath = @"Software\Landaren\uMark-PDF";
         private const string DateFormat = "yyyy-MM-dd";
+
+        private static bool FontsRegistered = false;
 
         /// <summary>
         /// The application-data folder that also holds the Settings folder; created when missing.
@@ -150,6 +155,145 @@ namespace uMark_PDF
         public static void WriteLog(string message)
         {
             File.AppendAllText(AppDataFolder + @"\uMark.log", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine);
+        }
+    
+        /// <summary>
+        /// The file's own folder for "OriginalFolder", else the chosen folder and, with the folder
+        /// structure preserved, below it the file's folder relative to the one it was added from
+        /// (null for a file added alone). The name takes the suffix; with Overwrite it is the file.
+        /// </summary>
+        public static string GetOutputFile(string file, string addedFrom)
+        {
+            if (Overwrite)
+            {
+                return file;
+            }
+            string folder = Path.GetDirectoryName(file);
+            if (OutputPath != "OriginalFolder")
+            {
+                string relative = "";
+                if (PreserveFolderStructure && addedFrom != null)
+                {
+                    relative = folder.Substring(addedFrom.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+                }
+                folder = Path.Combine(OutputPath, relative);
+                Directory.CreateDirectory(folder);
+            }
+            return Path.Combine(folder, Path.GetFileNameWithoutExtension(file) + Suffix + ".pdf");
+        }
+
+        /// <summary>
+        /// Stamps the watermark over every page. password is null to open the file without one; a
+        /// missing or wrong one throws BadPasswordException. The stamper writes unencrypted, so the
+        /// file's own password is set again unless it is to be removed. The output is stamped into
+        /// memory and written after the reader is closed, so it may replace the file.
+        /// </summary>
+        public static void WatermarkPdf(string file, string outputFile, Watermark watermark, string password)
+        {
+            MemoryStream output = new MemoryStream();
+            using (PdfReader reader = new PdfReader(file, password))
+            {
+                PdfStamper stamper = new PdfStamper(reader, output);
+                if (AddPassword)
+                {
+                    stamper.SetEncryption(PdfWriter.STANDARD_ENCRYPTION_128, Password, Password, reader.Permissions);
+                }
+                else if (RemovePassword == false && password != null)
+                {
+                    stamper.SetEncryption(PdfWriter.STANDARD_ENCRYPTION_128, password, password, reader.Permissions);
+                }
+                for (int page = 1; page <= reader.NumberOfPages; page++)
+                {
+                    StampPage(stamper.GetOverContent(page), reader.GetPageSizeWithRotation(page), watermark);
+                }
+                stamper.Close();
+            }
+            File.WriteAllBytes(outputFile, output.ToArray());
+        }
+
+        private static Font GetFont(Watermark watermark, System.Windows.Media.Color color)
+        {
+            if (FontsRegistered == false)
+            {
+                FontFactory.RegisterDirectories();
+                FontsRegistered = true;
+            }
+            int style = (watermark.Bold ? Font.BOLD : 0) | (watermark.Italic ? Font.ITALIC : 0) | (watermark.Underline ? Font.UNDERLINE : 0);
+            return FontFactory.GetFont(watermark.FontName, BaseFont.IDENTITY_H, BaseFont.EMBEDDED, watermark.FontSize, style, new BaseColor(color.R, color.G, color.B));
+        }
+
+        /// <summary>
+        /// The watermark's box is placed on the page, then the watermark is drawn about the box's
+        /// centre, turned Rotation degrees anticlockwise.
+        /// </summary>
+        private static void StampPage(PdfContentByte canvas, Rectangle page, Watermark watermark)
+        {
+            Font font = null;
+            Image image = null;
+            float width;
+            float height;
+            float baseline = 0;
+            if (watermark.Type == Watermark.WatermarkType.Text)
+            {
+                font = GetFont(watermark, watermark.TextColor);
+                BaseFont baseFont = font.GetCalculatedBaseFont(false);
+                float ascent = baseFont.GetFontDescriptor(BaseFont.ASCENT, watermark.FontSize);
+                float descent = baseFont.GetFontDescriptor(BaseFont.DESCENT, watermark.FontSize);
+                width = baseFont.GetWidthPoint(watermark.WatermarkText, watermark.FontSize);
+                height = ascent - descent;
+                baseline = -(ascent + descent) / 2;
+            }
+            else
+            {
+                image = Image.GetInstance(watermark.WatermarkImage);
+                width = image.Width;
+                height = image.Height;
+                if (watermark.ResizeImage)
+                {
+                    float scale = watermark.ImageSize / (watermark.ResizeSide == Watermark.ResizeDimension.Width ? width : height);
+                    width *= scale;
+                    height *= scale;
+                }
+            }
+
+            float centerX;
+            float centerY;
+            if (watermark.Position == Watermark.WatermarkPosition.Custom)
+            {
+                centerX = page.Left + watermark.CustomLeft + width / 2;
+                centerY = page.Top - watermark.CustomTop - height / 2;
+            }
+            else
+            {
+                int row = (int)watermark.Placement / 3;
+                int column = (int)watermark.Placement % 3;
+                centerX = page.Left + width / 2 + column * (page.Width - width) / 2;
+                centerY = page.Top - height / 2 - row * (page.Height - height) / 2;
+            }
+
+            float opacity = (100 - watermark.Transparency) / 100f;
+            PdfGState state = new PdfGState();
+            state.FillOpacity = opacity;
+            state.StrokeOpacity = opacity;
+            double angle = watermark.Rotation * Math.PI / 180;
+            canvas.SaveState();
+            canvas.SetGState(state);
+            canvas.ConcatCtm((float)Math.Cos(angle), (float)Math.Sin(angle), -(float)Math.Sin(angle), (float)Math.Cos(angle), centerX, centerY);
+            if (image != null)
+            {
+                canvas.AddImage(image, width, 0, 0, height, -width / 2, -height / 2);
+            }
+            else
+            {
+                if (watermark.Shadow)
+                {
+                    float offset = watermark.FontSize / 20f;
+                    Phrase shadow = new Phrase(watermark.WatermarkText, GetFont(watermark, watermark.ShadowColor));
+                    ColumnText.ShowTextAligned(canvas, Element.ALIGN_CENTER, shadow, offset, baseline - offset, 0);
+                }
+                ColumnText.ShowTextAligned(canvas, Element.ALIGN_CENTER, new Phrase(watermark.WatermarkText, font), 0, baseline, 0);
+            }
+            canvas.RestoreState();
         }
     }
 }

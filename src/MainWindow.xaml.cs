@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Media;
 using System.Xml.Serialization;
+using iTextSharp.text.pdf;
 
 namespace uMark_PDF
 {
@@ -258,7 +260,67 @@ namespace uMark_PDF
             }
             OutputOptions options = new OutputOptions();
             options.Owner = this;
-            options.ShowDialog();
+            if (options.ShowDialog() == true)
+            {
+                this.WatermarkFiles(watermark);
+            }
+        }
+
+        /// <summary>
+        /// Each file is opened without a password first, then with the one kept for all files,
+        /// then with what the Password window gives until it is closed without OK, which skips
+        /// the file. A file that fails is logged and skipped.
+        /// </summary>
+        private void WatermarkFiles(Watermark watermark)
+        {
+            int watermarked = 0;
+            string passwordForAll = null;
+            foreach (string file in this.lbFiles.Items)
+            {
+                try
+                {
+                    string outputFile = Common.GetOutputFile(file, this.AddedFrom[file]);
+                    string password = null;
+                    while (true)
+                    {
+                        try
+                        {
+                            Common.WatermarkPdf(file, outputFile, watermark, password);
+                            watermarked++;
+                            break;
+                        }
+                        catch (BadPasswordException)
+                        {
+                            if (password == null && passwordForAll != null)
+                            {
+                                password = passwordForAll;
+                                continue;
+                            }
+                            Password dialog = new Password();
+                            dialog.Owner = this;
+                            if (dialog.ShowDialog() != true)
+                            {
+                                break;
+                            }
+                            password = dialog.EnteredPassword;
+                            if (dialog.UseForAll)
+                            {
+                                passwordForAll = password;
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Common.WriteLog("Could not watermark " + file + ": " + ex.ToString());
+                }
+            }
+            System.Windows.MessageBox.Show(String.Format("{0} file(s) watermarked, {1} failed or skipped.", watermarked, this.lbFiles.Items.Count - watermarked),
+                "uMark", MessageBoxButton.OK, MessageBoxImage.Information);
+            if (Common.OpenOutput)
+            {
+                Process.Start(Common.OutputPath == "OriginalFolder" ? Path.GetDirectoryName((string)this.lbFiles.Items[0]) : Common.OutputPath);
+            }
         }
     }
 }

@@ -121,6 +121,10 @@ namespace uMark_PDF
                 Common.AddPassword = true;
                 Common.Password = this.txtPassword.Password.Trim();
             }
+            else
+            {
+                Common.AddPassword = false;
+            }
             Common.RemovePassword = this.chkRemovePassword.IsChecked.Value;
             Common.OpenOutput = this.chkOpenOutput.IsChecked.Value;
 

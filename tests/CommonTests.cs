@@ -82,5 +82,39 @@ namespace PdfWatermarker.Tests
             Assert.Equal(trialDay, Common.TrialDay);
             Assert.Equal(activated, Common.IsActivated);
         }
+
+        /// <summary>
+        /// Paths are relative to a temporary folder; "chosen" stands for the folder picked in
+        /// Output Options and "OriginalFolder" for its marker value.
+        /// </summary>
+        [Theory]
+        [InlineData("chosen", false, false, "_wm", "in/sub", "chosen/report_wm.pdf")]
+        [InlineData("chosen", true, false, "", "in", "chosen/sub/report.pdf")]
+        [InlineData("chosen", true, false, "", null, "chosen/report.pdf")]
+        [InlineData("OriginalFolder", false, false, "_wm", null, "in/sub/report_wm.pdf")]
+        [InlineData("OriginalFolder", false, true, "", null, "in/sub/report.PDF")]
+        public void GetOutputFile_FollowsTheOutputOptions(string outputPath, bool preserve, bool overwrite, string suffix, string addedFrom, string expected)
+        {
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Func<string, string> under = relative => Path.Combine(root, relative.Replace('/', Path.DirectorySeparatorChar));
+            Common.OutputPath = outputPath == "OriginalFolder" ? outputPath : under(outputPath);
+            Common.PreserveFolderStructure = preserve;
+            Common.Overwrite = overwrite;
+            Common.Suffix = suffix;
+            try
+            {
+                string output = Common.GetOutputFile(under("in/sub/report.PDF"), addedFrom == null ? null : under(addedFrom));
+
+                Assert.Equal(under(expected), output);
+                Assert.True(Directory.Exists(Path.GetDirectoryName(output)) || outputPath == "OriginalFolder");
+            }
+            finally
+            {
+                if (Directory.Exists(root))
+                {
+                    Directory.Delete(root, true);
+                }
+            }
+        }
     }
 }
