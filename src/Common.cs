@@ -44,6 +44,9 @@ namespace uMark_PDF
         private const string RegistryPath = @"Software\Landaren\uMark-PDF";
         private const string DateFormat = "yyyy-MM-dd";
 
+        private const int AllPermissions = PdfWriter.AllowPrinting | PdfWriter.AllowModifyContents | PdfWriter.AllowCopy | PdfWriter.AllowModifyAnnotations |
+                                           PdfWriter.AllowFillIn | PdfWriter.AllowScreenReaders | PdfWriter.AllowAssembly;
+
         private static bool FontsRegistered = false;
 
         /// <summary>
@@ -185,8 +188,9 @@ namespace uMark_PDF
         /// <summary>
         /// Stamps the watermark over every page. password is null to open the file without one; a
         /// missing or wrong one throws BadPasswordException. The stamper writes unencrypted, so the
-        /// file's own password is set again unless it is to be removed. The output is stamped into
-        /// memory and written after the reader is closed, so it may replace the file.
+        /// file's own password is set again unless it is to be removed; the output keeps the file's
+        /// permissions. It is stamped into memory and written after the reader is closed, so it
+        /// may replace the file.
         /// </summary>
         public static void WatermarkPdf(string file, string outputFile, Watermark watermark, string password)
         {
@@ -194,17 +198,88 @@ namespace uMark_PDF
             using (PdfReader reader = new PdfReader(file, password))
             {
                 PdfStamper stamper = new PdfStamper(reader, output);
-                if (AddPassword)
+                string outputPassword = AddPassword ? Password : (RemovePassword ? null : password);
+                if (outputPassword != null)
                 {
-                    stamper.SetEncryption(PdfWriter.STANDARD_ENCRYPTION_128, Password, Password, reader.Permissions);
+                    stamper.SetEncryption(PdfWriter.STANDARD_ENCRYPTION_128, outputPassword, outputPassword, reader.IsEncrypted() ? reader.Permissions : AllPermissions);
                 }
-                else if (RemovePassword == false && password != null)
+
+                // The watermark's box: the text's width and height, with the baseline that centres
+                // it, or the image's size.
+                Font font = null;
+                Font shadowFont = null;
+                Image image = null;
+                float width;
+                float height;
+                float baseline = 0;
+                if (watermark.Type == Watermark.WatermarkType.Text)
                 {
-                    stamper.SetEncryption(PdfWriter.STANDARD_ENCRYPTION_128, password, password, reader.Permissions);
+                    font = GetFont(watermark, watermark.TextColor);
+                    shadowFont = GetFont(watermark, watermark.ShadowColor);
+                    BaseFont baseFont = font.GetCalculatedBaseFont(false);
+                    float ascent = baseFont.GetFontDescriptor(BaseFont.ASCENT, watermark.FontSize);
+                    float descent = baseFont.GetFontDescriptor(BaseFont.DESCENT, watermark.FontSize);
+                    width = baseFont.GetWidthPoint(watermark.WatermarkText, watermark.FontSize);
+                    height = ascent - descent;
+                    baseline = -(ascent + descent) / 2;
                 }
+                else
+                {
+                    image = Image.GetInstance(watermark.WatermarkImage);
+                    width = image.Width;
+                    height = image.Height;
+                    if (watermark.ResizeImage)
+                    {
+                        float scale = watermark.ImageSize / (watermark.ResizeSide == Watermark.ResizeDimension.Width ? width : height);
+                        width *= scale;
+                        height *= scale;
+                    }
+                }
+                float opacity = (100 - watermark.Transparency) / 100f;
+                PdfGState state = new PdfGState();
+                state.FillOpacity = opacity;
+                state.StrokeOpacity = opacity;
+                double angle = watermark.Rotation * Math.PI / 180;
+                float cos = (float)Math.Cos(angle);
+                float sin = (float)Math.Sin(angle);
+
                 for (int page = 1; page <= reader.NumberOfPages; page++)
                 {
-                    StampPage(stamper.GetOverContent(page), reader.GetPageSizeWithRotation(page), watermark);
+                    Rectangle box = reader.GetPageSizeWithRotation(page);
+                    float centerX;
+                    float centerY;
+                    if (watermark.Position == Watermark.WatermarkPosition.Custom)
+                    {
+                        centerX = box.Left + watermark.CustomLeft + width / 2;
+                        centerY = box.Top - watermark.CustomTop - height / 2;
+                    }
+                    else
+                    {
+                        int row = (int)watermark.Placement / 3;
+                        int column = (int)watermark.Placement % 3;
+                        centerX = box.Left + width / 2 + column * (box.Width - width) / 2;
+                        centerY = box.Top - height / 2 - row * (box.Height - height) / 2;
+                    }
+
+                    // Drawn about the box's centre, turned Rotation degrees anticlockwise.
+                    PdfContentByte canvas = stamper.GetOverContent(page);
+                    canvas.SaveState();
+                    canvas.SetGState(state);
+                    canvas.ConcatCtm(cos, sin, -sin, cos, centerX, centerY);
+                    if (image != null)
+                    {
+                        canvas.AddImage(image, width, 0, 0, height, -width / 2, -height / 2);
+                    }
+                    else
+                    {
+                        if (watermark.Shadow)
+                        {
+                            float offset = watermark.FontSize / 20f;
+                            ColumnText.ShowTextAligned(canvas, Element.ALIGN_CENTER, new Phrase(watermark.WatermarkText, shadowFont), offset, baseline - offset, 0);
+                        }
+                        ColumnText.ShowTextAligned(canvas, Element.ALIGN_CENTER, new Phrase(watermark.WatermarkText, font), 0, baseline, 0);
+                    }
+                    canvas.RestoreState();
                 }
                 stamper.Close();
             }
@@ -220,80 +295,6 @@ namespace uMark_PDF
             }
             int style = (watermark.Bold ? Font.BOLD : 0) | (watermark.Italic ? Font.ITALIC : 0) | (watermark.Underline ? Font.UNDERLINE : 0);
             return FontFactory.GetFont(watermark.FontName, BaseFont.IDENTITY_H, BaseFont.EMBEDDED, watermark.FontSize, style, new BaseColor(color.R, color.G, color.B));
-        }
-
-        /// <summary>
-        /// The watermark's box is placed on the page, then the watermark is drawn about the box's
-        /// centre, turned Rotation degrees anticlockwise.
-        /// </summary>
-        private static void StampPage(PdfContentByte canvas, Rectangle page, Watermark watermark)
-        {
-            Font font = null;
-            Image image = null;
-            float width;
-            float height;
-            float baseline = 0;
-            if (watermark.Type == Watermark.WatermarkType.Text)
-            {
-                font = GetFont(watermark, watermark.TextColor);
-                BaseFont baseFont = font.GetCalculatedBaseFont(false);
-                float ascent = baseFont.GetFontDescriptor(BaseFont.ASCENT, watermark.FontSize);
-                float descent = baseFont.GetFontDescriptor(BaseFont.DESCENT, watermark.FontSize);
-                width = baseFont.GetWidthPoint(watermark.WatermarkText, watermark.FontSize);
-                height = ascent - descent;
-                baseline = -(ascent + descent) / 2;
-            }
-            else
-            {
-                image = Image.GetInstance(watermark.WatermarkImage);
-                width = image.Width;
-                height = image.Height;
-                if (watermark.ResizeImage)
-                {
-                    float scale = watermark.ImageSize / (watermark.ResizeSide == Watermark.ResizeDimension.Width ? width : height);
-                    width *= scale;
-                    height *= scale;
-                }
-            }
-
-            float centerX;
-            float centerY;
-            if (watermark.Position == Watermark.WatermarkPosition.Custom)
-            {
-                centerX = page.Left + watermark.CustomLeft + width / 2;
-                centerY = page.Top - watermark.CustomTop - height / 2;
-            }
-            else
-            {
-                int row = (int)watermark.Placement / 3;
-                int column = (int)watermark.Placement % 3;
-                centerX = page.Left + width / 2 + column * (page.Width - width) / 2;
-                centerY = page.Top - height / 2 - row * (page.Height - height) / 2;
-            }
-
-            float opacity = (100 - watermark.Transparency) / 100f;
-            PdfGState state = new PdfGState();
-            state.FillOpacity = opacity;
-            state.StrokeOpacity = opacity;
-            double angle = watermark.Rotation * Math.PI / 180;
-            canvas.SaveState();
-            canvas.SetGState(state);
-            canvas.ConcatCtm((float)Math.Cos(angle), (float)Math.Sin(angle), -(float)Math.Sin(angle), (float)Math.Cos(angle), centerX, centerY);
-            if (image != null)
-            {
-                canvas.AddImage(image, width, 0, 0, height, -width / 2, -height / 2);
-            }
-            else
-            {
-                if (watermark.Shadow)
-                {
-                    float offset = watermark.FontSize / 20f;
-                    Phrase shadow = new Phrase(watermark.WatermarkText, GetFont(watermark, watermark.ShadowColor));
-                    ColumnText.ShowTextAligned(canvas, Element.ALIGN_CENTER, shadow, offset, baseline - offset, 0);
-                }
-                ColumnText.ShowTextAligned(canvas, Element.ALIGN_CENTER, new Phrase(watermark.WatermarkText, font), 0, baseline, 0);
-            }
-            canvas.RestoreState();
         }
     }
 }
