@@ -159,7 +159,6 @@ namespace uMark_PDF
         {
             File.AppendAllText(AppDataFolder + @"\uMark.log", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine);
         }
-    
         /// <summary>
         /// The file's own folder for "OriginalFolder", else the chosen folder and, with the folder
         /// structure preserved, below it the file's folder relative to the one it was added from
@@ -215,7 +214,7 @@ namespace uMark_PDF
                 if (watermark.Type == Watermark.WatermarkType.Text)
                 {
                     font = GetFont(watermark, watermark.TextColor);
-                    shadowFont = GetFont(watermark, watermark.ShadowColor);
+                    shadowFont = watermark.Shadow ? GetFont(watermark, watermark.ShadowColor) : null;
                     BaseFont baseFont = font.GetCalculatedBaseFont(false);
                     float ascent = baseFont.GetFontDescriptor(BaseFont.ASCENT, watermark.FontSize);
                     float descent = baseFont.GetFontDescriptor(BaseFont.DESCENT, watermark.FontSize);
