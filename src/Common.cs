@@ -159,6 +159,7 @@ namespace uMark_PDF
         {
             File.AppendAllText(AppDataFolder + @"\uMark.log", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + message + Environment.NewLine);
         }
+
         /// <summary>
         /// The file's own folder for "OriginalFolder", else the chosen folder and, with the folder
         /// structure preserved, below it the file's folder relative to the one it was added from
