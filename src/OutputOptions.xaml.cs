@@ -100,7 +100,7 @@ namespace uMark_PDF
             // assigned above keep what was copied.
             if (this.chkAddSuffix.IsChecked.Value == true)
             {
-                if (String.IsNullOrEmpty(this.txtSuffix.Text))
+                if (String.IsNullOrWhiteSpace(this.txtSuffix.Text))
                 {
                     System.Windows.MessageBox.Show("Please provide a suffix", "uMark", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
@@ -124,6 +124,7 @@ namespace uMark_PDF
             else
             {
                 Common.AddPassword = false;
+                Common.Password = "";
             }
             Common.RemovePassword = this.chkRemovePassword.IsChecked.Value;
             Common.OpenOutput = this.chkOpenOutput.IsChecked.Value;
