@@ -48,7 +48,7 @@ namespace uMark_PDF
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
-            OKCicked();
+            OKClicked();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -62,11 +62,11 @@ namespace uMark_PDF
             // button, so Enter in the plain TextBox does nothing.
             if (e.Key == Key.Return)
             {
-                OKCicked();
+                OKClicked();
             }
         }
 
-        private void OKCicked()
+        private void OKClicked()
         {
             // Reads whichever box is visible, because edits made in plain mode reach the
             // PasswordBox only when toggled back.
