@@ -32,12 +32,12 @@ namespace uMark_PDF
             }
         }
 
-        bool HasWindowsLoaded = false;
+        bool HasWindowLoaded = false;
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Set before ReadOutputDefaults so the saved values fire the checkbox handlers below,
             // which disable the path box or the suffix option just as a click would.
-            this.HasWindowsLoaded = true;
+            this.HasWindowLoaded = true;
 
             this.txtOutputPath.Focus();
             ReadOutputDefaults();
@@ -225,7 +225,7 @@ namespace uMark_PDF
 
         private void chkSameDirectory_Checked(object sender, RoutedEventArgs e)
         {
-            if (this.HasWindowsLoaded == false)
+            if (this.HasWindowLoaded == false)
             {
                 return;
             }
@@ -238,7 +238,7 @@ namespace uMark_PDF
         /// </summary>
         private void chkSameDirectory_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (this.HasWindowsLoaded == false)
+            if (this.HasWindowLoaded == false)
             {
                 return;
             }
@@ -252,7 +252,7 @@ namespace uMark_PDF
         /// </summary>
         private void chkOverwrite_Checked(object sender, RoutedEventArgs e)
         {
-            if (this.HasWindowsLoaded == false)
+            if (this.HasWindowLoaded == false)
             {
                 return;
             }
@@ -262,7 +262,7 @@ namespace uMark_PDF
 
         private void chkOverwrite_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (this.HasWindowsLoaded == false)
+            if (this.HasWindowLoaded == false)
             {
                 return;
             }
@@ -328,7 +328,7 @@ namespace uMark_PDF
         /// </summary>
         private void chkAddPassword_Checked(object sender, RoutedEventArgs e)
         {
-            if (this.HasWindowsLoaded == false)
+            if (this.HasWindowLoaded == false)
             {
                 return;
             }
